@@ -204,17 +204,16 @@ namespace DtwsNetDiagnotor
             }));
         }
 
-        private void AddResult(string szResult)
+        private void AddResult(string szResult, int nLinkBegin = 0, int nLinkLength = 0, string szLink = "")
         {
-            m_tForm.Invoke((Action)(() => m_tForm.AddResult(szResult)));
+            m_tForm.Invoke((Action)(() => m_tForm.AddResult(szResult, nLinkBegin, nLinkLength, szLink)));
         }
 
         // 失败的结果在末尾链接到帮助页面
         private void AddFailure(string szResult)
         {
             szResult += szSolutionText;
-            string szLink = ConfigurationManager.AppSettings["SolutionUrl"];
-            m_tForm.Invoke((Action)(() => m_tForm.AddResult(szResult, szResult.Length - szSolutionText.Length, szSolutionText.Length, szLink)));
+            AddResult(szResult, szResult.Length - szSolutionText.Length, szSolutionText.Length, ConfigurationManager.AppSettings["SolutionUrl"]);
         }
 
         public void OpenSolution(string szLink)
