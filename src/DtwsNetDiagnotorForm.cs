@@ -90,8 +90,8 @@ namespace DtwsNetDiagnotor
         private void Panel_MouseWheel(object sender, MouseEventArgs e)
         {
             Point screenPoint = new Point(e.X, e.Y);
-            Point offset = this.Location;
-            screenPoint.Offset(offset.X, this.Location.Y);
+            Point offset = PointToScreen(Point.Empty);
+            screenPoint.Offset(offset.X, offset.Y);
             // The panel only scrolls when the point lies over it.
             if (ResultPanel.RectangleToScreen(ResultPanel.DisplayRectangle).Contains(screenPoint))
             {
@@ -121,7 +121,15 @@ namespace DtwsNetDiagnotor
         // 设置结果
         public void SetResult(string szResult, int nLinkBegin = 0, int nLinkLength = 0, string szLink = "")
         {
+            Control[] tOldLabels = new Control[ResultPanel.Controls.Count];
+            ResultPanel.Controls.CopyTo(tOldLabels, 0);
             ResultPanel.Controls.Clear();
+            foreach (Control tLabel in tOldLabels)
+            {
+                Font tFont = tLabel.Font;
+                tLabel.Dispose();
+                tFont.Dispose();
+            }
             AddResult(szResult, nLinkBegin, nLinkLength, szLink);
         }
 
