@@ -62,7 +62,6 @@ namespace DtwsNetDiagnotor
             ResetWinSockBtn.Enabled = true;
             SetStatus("");
 
-            string szCommand = Environment.CommandLine;
             string[] tCommandList = Environment.GetCommandLineArgs();
             // Only the last argument is checked. The reset runs after the controls are enabled
             // again.
