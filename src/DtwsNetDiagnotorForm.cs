@@ -12,7 +12,7 @@ namespace DtwsNetDiagnotor
         private Worker worker;
         private List<int> m_tServerIDList;
 
-        public void InitDateOnStart()
+        public void InitDataOnStart()
         {
             DiagnotorButton.Enabled = false;
             ServerListComboBox.Enabled = false;
@@ -222,7 +222,7 @@ namespace DtwsNetDiagnotor
         private void DtwsNetDiagnotorForm_OnShown(object sender, EventArgs e)
         {
             // Setup runs on Shown, so the window is visible while the list is queried.
-            InitDateOnStart();
+            InitDataOnStart();
         }
 
         private void DtwsNetDiagnotorForm_FormClosed(object sender, FormClosedEventArgs e)

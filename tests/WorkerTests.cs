@@ -72,7 +72,7 @@ namespace DtwsNetDiagnotor.Tests
             return Find<Panel>(tForm, "ResultPanel").Controls.Cast<LinkLabel>().Reverse().ToArray();
         }
 
-        // Shows the form; its Shown handler runs InitDateOnStart.
+        // Shows the form; its Shown handler runs InitDataOnStart.
         private static DtwsNetDiagnotorForm Start()
         {
             DtwsNetDiagnotorForm tForm = new DtwsNetDiagnotorForm();
